@@ -257,7 +257,7 @@ namespace OdinsStoneWhispers
 
             internal CanvasScaler Scaler;
 
-            private float _logged = -1f;
+            private float _loggedFactor = -1f;
 
             private void Update()
             {
@@ -280,9 +280,9 @@ namespace OdinsStoneWhispers
                 }
                 // Only the first frame's factor is logged; later resizes are applied without a log
                 // line.
-                if (_logged < 0f)
+                if (_loggedFactor < 0f)
                 {
-                    _logged = factor;
+                    _loggedFactor = factor;
                     Plugin.Log.LogInfo($"Text scale {factor:0.###}: screen {Screen.width}x{Screen.height}, game GUI scale {gui:0.##}.");
                 }
             }
